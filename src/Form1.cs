@@ -156,11 +156,9 @@ namespace GestClient
         {
             base.OnFormClosing(e);
             Console.WriteLine(e.CloseReason);
-            // User, shutdown, Task Manager and Application.Exit closes end the whole application.
+            // User, shutdown and Task Manager closes end the whole application. An Application.Exit
+            // close is already ending it: calling Application.Exit again would recurse under Mono.
             // An owner closing does nothing.
-            if (e.CloseReason == CloseReason.ApplicationExitCall)
-                Application.Exit();
-
             if (e.CloseReason == CloseReason.UserClosing)
                 Application.Exit();
 
