@@ -182,9 +182,13 @@ namespace GestClient
         private void CloseProgress()
         {
             // Invoke needs the dialog's handle, which exists only after ShowDialog has run on the
-            // progress thread. The pause leaves it time to get there.
-            Thread.Sleep(200);
+            // progress thread: wait until it does. A dialog already closed is left as it is.
+            if (Wesperar1 == null)
+                return;
+            while (!Wesperar1.IsHandleCreated)
+                Thread.Sleep(50);
             Wesperar1.Invoke(new Action(Wesperar1.Close));
+            Wesperar1 = null;
         }
 
         private void ShowProgress()

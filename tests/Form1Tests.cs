@@ -176,17 +176,22 @@ namespace GestClient.Tests
         }
 
         [Fact]
-        public void AgruparWithBadCoverShowsErrorAndReturnsToPanel()
+        public void AgruparErrorsShowMessageAndReturnToPanel()
         {
-            File.WriteAllText(Path.Combine(dir, "portada.pdf"), "no es un PDF");
-            Run((panel, form1) =>
+            var pasos = new Action<PanelP, Form1>((panel, form1) =>
             {
                 Control<Button>(form1, "button6").PerformClick();
                 Assert.True(panel.Visible);
-            }, Path.Combine(dir, "Anexos"), Path.Combine(dir, "portada.pdf"), Path.Combine(dir, "out"));
-
-            Assert.StartsWith("Error al procesar el documento: ", Assert.Single(mensajes));
+            });
+            File.WriteAllText(Path.Combine(dir, "mala.pdf"), "no es un PDF");
+            Run(pasos, Path.Combine(dir, "Anexos"), Path.Combine(dir, "mala.pdf"), Path.Combine(dir, "out"));
             Assert.False(File.Exists(Salida));
+            // A folder holding the output name makes the write fail after the wait dialog closed.
+            Directory.CreateDirectory(Salida);
+            Run(pasos, Path.Combine(dir, "Anexos"), Path.Combine(dir, "portada.pdf"), Path.Combine(dir, "out"));
+
+            Assert.Equal(2, mensajes.Count);
+            Assert.All(mensajes, m => Assert.StartsWith("Error al procesar el documento: ", m));
         }
 
         [Fact]
