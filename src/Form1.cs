@@ -86,15 +86,13 @@ namespace GestClient
         {
             using (var sha256Hash = SHA256.Create())
             {
-                var bytes = sha256Hash.ComputeHash(rawData);
-                return bytes;
+                return sha256Hash.ComputeHash(rawData);
             }
         }
 
         public string Base64EncodeB(byte[] plainText)
         {
-            var plainTextBytes = plainText;
-            return Convert.ToBase64String(plainTextBytes);
+            return Convert.ToBase64String(plainText);
         }
 
         public bool validation()
@@ -132,8 +130,7 @@ namespace GestClient
 
         public byte[] Base64Decode(string base64EncodedData)
         {
-            var base64EncodedBytes = Convert.FromBase64String(base64EncodedData);
-            return base64EncodedBytes;
+            return Convert.FromBase64String(base64EncodedData);
         }
 
         public string Base64DecodeS(string base64EncodedData)
@@ -339,19 +336,15 @@ namespace GestClient
                 // Both reads come from the same DateTime, so the name is the millisecond squared,
                 // from 0 to 998001. For example, 123 gives 15129.jpeg.
                 msec = msec * msec2;
-                string valmsec = msec.ToString();
-                string resultmsec = valmsec;
-                sname = resultmsec;
+                sname = msec.ToString();
                 File.WriteAllBytes(ruta + sname + ".jpeg", panelP.fondo);
-                System.Drawing.Image im = new Bitmap(ruta + sname + ".jpeg");
-                BackgroundImage = im;
+                BackgroundImage = new Bitmap(ruta + sname + ".jpeg");
             }
             catch (Exception)
             {
                 // If writing failed, for example because a Bitmap still holds an existing file of
                 // that name, the file already on disk is loaded instead.
-                System.Drawing.Image im = new Bitmap(ruta + sname + ".jpeg");
-                BackgroundImage = im;
+                BackgroundImage = new Bitmap(ruta + sname + ".jpeg");
             }
         }
 
